@@ -121,9 +121,6 @@ public class StartupErrorScenesTransitionSetupData : ScenesTransitionSetupData
     public void Init(StartupErrorSceneSetupData sceneSetupData) => SetSceneSetupData(sceneSetupData);
 }
 
-/// <summary>
-/// The scene completes the task when the player has read the warning.
-/// </summary>
 public class HealthWarningSceneSetupData
 {
     public readonly TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool>();
@@ -134,9 +131,6 @@ public class HealthWarningScenesTransitionSetupData : ScenesTransitionSetupData
     public void Init(HealthWarningSceneSetupData sceneSetupData) => SetSceneSetupData(sceneSetupData);
 }
 
-/// <summary>
-/// The scene completes the task when the shaders are warmed up.
-/// </summary>
 public class ShaderWarmupSceneSetupData
 {
     public readonly TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool>();

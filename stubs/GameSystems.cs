@@ -1,7 +1,5 @@
-// Plain stand-ins for the game systems and assets that lie outside the start-up code and would outgrow all
-// of their callers: level, environment and colour models that hold what they are given, the renderer,
-// haptics, terminal, fade, feature-flag, gameplay-event, GraphQL, additional-content and beatmap-data-asset
-// classes, and the serialized assets (*SO) with the fields that the code reads.
+// Plain stand-ins for the game systems outside the start-up code, which would outgrow all their callers
+// (models that hold what they are given, renderer, terminal, feature flags, ...), and the serialized assets.
 using System;
 using System.Collections.Generic;
 using System.Linq;

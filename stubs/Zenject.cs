@@ -1,7 +1,5 @@
 // Replacement for Zenject, which no registry serves here: a small working dependency-injection container,
-// written from how the game's code calls it. Bindings with ids, constructor and [Inject]/[InjectOptional]
-// field injection, List<T> of every binding of T, Inject, QueueForInject, NonLazy, parent containers;
-// IInitializable, ITickable and IDisposable handled by the container; installers and SceneContext.
+// written from how the game's code calls it, with installers and SceneContext.
 using System;
 using System.Collections;
 using System.Collections.Generic;

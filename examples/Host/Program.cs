@@ -1,11 +1,6 @@
-// The host plays the engine's part, as a Unity player would: it builds the launcher scene, registers the
-// "AppInit" scene (with every installer and loader of the init scene and their assets, set as the scene file
-// would) and its assets with Addressables, then runs frames. It also plays the player and the renderer: the
-// health warning is read and the shaders are warmed up when their scenes open. It stops when the first
-// destination's scenes are open or the application quits.
-// Settings: PERSISTENT_DATA_PATH (settings, player data, leaderboards, custom levels), REMOTE_ASSETS_URL (a
-// file URL or a loopback http URL; the shipped RemoteAssets folder by default) and XR_RUNTIME_JSON (an OpenXR
-// runtime manifest). The game's command-line options are passed through.
+// The host plays the engine, the player and the renderer for the game's start (see README.md): it builds the
+// launcher and "AppInit" scenes as their scene files would, runs frames and completes the health-warning and
+// warm-up tasks, until the first destination's scenes are open or the application quits.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -3,10 +3,6 @@ using Zenject;
 
 namespace BGLib.AppFlow.Initialization
 {
-    /// <summary>
-    /// The init scene's own installer: pre-initialized before the loaders run, installed last, then set up
-    /// and asked to move on to the next scenes.
-    /// </summary>
     public abstract class AppInit : MonoInstaller
     {
         protected AsyncSceneContext asyncSceneContext { get; private set; }
