@@ -1,6 +1,5 @@
-// Replacement for Unity's Addressables and ResourceManagement, which are not available here: the scenes
-// and assets that the host registers under their keys, and content catalogs read through UnityWebRequest
-// after WebRequestOverride has run on the request. A catalog here is a JSON object of keys and internal ids.
+// Replacement for Unity's Addressables (not available here): the scenes and assets that the host registers,
+// and content catalogs, JSON objects of keys and internal ids, read through UnityWebRequest.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -38,11 +37,8 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     {
         public ResourceLocationBase(string name, string id)
         {
-            PrimaryKey = name;
             InternalId = id;
         }
-
-        public string PrimaryKey { get; }
 
         public string InternalId { get; }
     }
@@ -61,23 +57,16 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
     public interface IResourceLocator
     {
         string LocatorId { get; }
-
-        IEnumerable<object> Keys { get; }
     }
 
     public class ResourceLocationMap : IResourceLocator
     {
-        private readonly Dictionary<string, string> _internalIds;
-
-        public ResourceLocationMap(string id, Dictionary<string, string> internalIds)
+        public ResourceLocationMap(string id)
         {
             LocatorId = id;
-            _internalIds = internalIds;
         }
 
         public string LocatorId { get; }
-
-        public IEnumerable<object> Keys => _internalIds.Keys;
     }
 }
 
@@ -145,7 +134,7 @@ namespace UnityEngine.AddressableAssets
             var request = new UnityWebRequest(catalogPath);
             WebRequestOverride?.Invoke(request);
             var internalIds = JsonSerializer.Deserialize<Dictionary<string, string>>(await request.SendWebRequest());
-            var locator = new ResourceLocationMap(catalogPath, internalIds);
+            var locator = new ResourceLocationMap(catalogPath);
             s_resourceLocators.Add(locator);
             Debug.Log($"[Addressables] Loaded content catalog {catalogPath} ({internalIds.Count} entries)");
             return locator;

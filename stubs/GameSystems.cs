@@ -86,11 +86,8 @@ public class SafeAreaRectChecker
 {
     public class InitData
     {
-        public readonly bool reserveHeightAtCenterBottom;
-
         public InitData(bool reserveHeightAtCenterBottom)
         {
-            this.reserveHeightAtCenterBottom = reserveHeightAtCenterBottom;
         }
     }
 }
@@ -136,11 +133,8 @@ public class MockPlatformAdditionalContentModelInitialDataSO : ScriptableObject
 
 public class MockPlatformAdditionalContentModel
 {
-    public readonly MockPlatformAdditionalContentModelInitialDataSO initialData;
-
     public MockPlatformAdditionalContentModel(MockPlatformAdditionalContentModelInitialDataSO initialData)
     {
-        this.initialData = initialData;
     }
 }
 

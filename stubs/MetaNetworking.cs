@@ -1,7 +1,6 @@
-// Replacement for the user-agent part of OculusStudios.MetaNetworking.Utils, which is not available here,
-// written from its callers: builds the X-APIX-User-Agent value
-// "<base> <app>/<version> (<build>; <system> <system version>; <device>; <locale>)", replaces the
-// characters that this format reserves in each part, and reports each part it changed.
+// Replacement for the user-agent part of OculusStudios.MetaNetworking.Utils (not available here), written
+// from its callers: "<base> <app>/<version> (<build>; <system> <version>; <device>; <locale>)", with the
+// characters that this format reserves replaced in each part.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;

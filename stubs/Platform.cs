@@ -57,7 +57,7 @@ namespace OculusStudios.Platform.Core
                 throw new ArgumentException("The platform needs an app id");
             }
             _logger = initParams.logger;
-            _logger.LogInfo($"Signed in {Environment.UserName} to app {initParams.appId} ({initParams.achievementIdDefinitions.Count} achievements, Graph API {initParams.graphApiUrl})");
+            _logger.LogInfo($"Signed in {Environment.UserName} to app {initParams.appId}");
         }
 
         public IPlatformUser user => this;

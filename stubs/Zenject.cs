@@ -40,13 +40,6 @@ namespace Zenject
         void InstallBindings();
     }
 
-    public class ZenjectException : Exception
-    {
-        public ZenjectException(string message) : base(message)
-        {
-        }
-    }
-
     public abstract class InstallerBase : IInstaller
     {
         [Inject] private DiContainer _container;
@@ -137,11 +130,6 @@ namespace Zenject
 
         public ConcreteIdBinderNonGeneric FromInstance(object instance)
         {
-            var wrongContract = contractTypes.FirstOrDefault(contract => instance != null && !contract.IsInstanceOfType(instance));
-            if (wrongContract != null)
-            {
-                throw new ZenjectException($"{instance.GetType()} is not a {wrongContract}");
-            }
             _factory = _ => instance;
             return this;
         }
@@ -223,14 +211,14 @@ namespace Zenject
                 var matches = container.Matches(contractType, id).ToList();
                 if (matches.Count > 1)
                 {
-                    throw new ZenjectException($"Found multiple matches for {contractType} with id '{id}'");
+                    throw new InvalidOperationException($"Found multiple matches for {contractType} with id '{id}'");
                 }
                 if (matches.Count == 1)
                 {
                     return matches[0].GetInstance(container);
                 }
             }
-            return optional ? null : throw new ZenjectException($"Unable to resolve {contractType}" + (id != null ? $" with id '{id}'" : ""));
+            return optional ? null : throw new InvalidOperationException($"Unable to resolve {contractType}" + (id != null ? $" with id '{id}'" : ""));
         }
 
         public void Inject(object injectable)

@@ -73,7 +73,7 @@ public class PlatformTests
     public void PlatformInstallerBindsMockOrLiveServicesAndTicksThePlatform(bool useMock, bool withAnalytics, Type featureFlags, Type gameplayEvents, Type additionalContent, Type beatmapDataAssets)
     {
         using var game = new GameRun();
-        var platform = new StandInPlatform(new PlatformInitParams { appId = "test", achievementIdDefinitions = new HashSet<string>(), logger = new PlatformLogger("Test") });
+        var platform = new StandInPlatform(new PlatformInitParams { appId = "test", logger = new PlatformLogger("Test") });
         var installer = new PlatformInstaller(new PlatformInstaller.Arguments(useMock, withAnalytics ? new AnalyticsManager() : null, platform, new MockPlatformAdditionalContentModelInitialDataSO(), 1, new GraphQLClientProviderInstallerSO()));
         var container = new DiContainer();
         container.Inject(installer);

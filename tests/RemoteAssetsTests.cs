@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BGLib.MetaRemoteAssets;
@@ -18,7 +17,7 @@ public class RemoteAssetsTests
     public void RemoteCatalogLoadsFirstAndItsRequestsCarryTheQueryAndUserAgent()
     {
         using var game = new GameRun();
-        Addressables.AddResourceLocator(new ResourceLocationMap("Local", new Dictionary<string, string>()));
+        Addressables.AddResourceLocator(new ResourceLocationMap("Local"));
         game.Start("--fpfc");
 
         Assert.Equal($"{game.remoteAssetsUrl}/catalog.json", Addressables.ResourceLocators.First().LocatorId);
@@ -52,6 +51,6 @@ public class RemoteAssetsTests
 
         Assert.Contains("Failed to load cached remote catalog", game.log);
         Assert.True(UseCachedRemoteAssets(game));
-        Assert.Equal("AppInit > MainMenu", game.openScenes);
+        Assert.Equal("AppInit > Menu", game.openScenes);
     }
 }

@@ -30,7 +30,7 @@ public class StartTests
             "Installing installers: MainSettingsInstaller, PlatformInstaller, MetaRemoteAssetsInstaller, PlayerDataAsyncLoader, LocalLeaderboardsAsyncLoader, CustomLevelsSettingsAsyncInstaller, BeatmapCharacteristicAsyncInstaller, BeatSaberInit",
             "[MainSystemInit] Installing bindings", "Resolving", "Registered externally loaded scene AppInit",
             $"async_loaders_loaded: {game.context.telemetryLoadersDurationMS} ms", $"async_installers_loaded: {game.context.telemetryInstallersDurationMS} ms",
-            "[SettingsApplicator] Applied settings", "Replace with ShaderWarmup", "Replace with MainMenu"
+            "[SettingsApplicator] Applied settings", "Replace with ShaderWarmup", "Replace with Menu"
         };
         var positions = steps.Select(step => game.log.IndexOf(step)).ToList();
         Assert.DoesNotContain(-1, positions);
@@ -40,8 +40,8 @@ public class StartTests
 
     [Theory]
     [InlineData(false, "", "AppInit > StartupError", "Replace with StartupError")]
-    [InlineData(false, "--fpfc", "AppInit > MainMenu", "Replace with ShaderWarmup")]
-    [InlineData(true, "", "AppInit > MainMenu", "Replace with HealthWarning")]
+    [InlineData(false, "--fpfc --customSettings --asymmetricStereoBloomOffsets", "AppInit > Menu", "Replace with ShaderWarmup")]
+    [InlineData(true, "", "AppInit > Menu", "Replace with HealthWarning")]
     [InlineData(false, "--editor", "AppInit > BeatmapEditor", "Push BeatmapEditor")]
     [InlineData(false, "--editor --runCommand X", "AppInit", "[Terminal] Running: X")]
     [InlineData(true, "--fpfc --runCommand X", "AppInit", "[Terminal] Running: X")]
@@ -60,20 +60,7 @@ public class StartTests
         Assert.Equal(arguments == "" && withRuntime, game.log.Contains("HealthWarning"));
         var error = game.Resolve<StartupErrorScenesTransitionSetupData>().sceneSetupData.OfType<StartupErrorSceneSetupData>().SingleOrDefault();
         Assert.Equal(openScenes.EndsWith("StartupError"), error?.subtitleLocalizationKey == BeatSaberInit.kMissingOpenXRRuntimeErrorSubtitle);
-    }
-
-    [Fact]
-    public void CustomSettingsTurnsValidationOffAndTheBloomOptionSetsTheRendererFlag()
-    {
-        using (new GameRun().Start("--fpfc"))
-        {
-            Assert.False(SettingsManager.skipValidation);
-            Assert.False(BloomPrePassRendererSO.useAsymmetricStereoBloomOffsets);
-        }
-        using (new GameRun().Start("--fpfc", "--customSettings", "--asymmetricStereoBloomOffsets"))
-        {
-            Assert.True(SettingsManager.skipValidation);
-            Assert.True(BloomPrePassRendererSO.useAsymmetricStereoBloomOffsets);
-        }
+        Assert.Equal(arguments.Contains("--customSettings"), SettingsManager.skipValidation);
+        Assert.Equal(arguments.Contains("--asymmetricStereoBloomOffsets"), BloomPrePassRendererSO.useAsymmetricStereoBloomOffsets);
     }
 }

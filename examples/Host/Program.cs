@@ -128,20 +128,13 @@ public static class GameHost
             gameObject.AddComponent<PlayerDataAsyncLoader>(), gameObject.AddComponent<LocalLeaderboardsAsyncLoader>(),
             gameObject.AddComponent<CustomLevelsSettingsAsyncInstaller>(), gameObject.AddComponent<BeatmapCharacteristicAsyncInstaller>()
         };
-        var mainSystemInit = gameObject.AddComponent<MainSystemInit>().With("_scenesTransitionSetupData", new ScenesTransitionSetupData[]
-        {
-            Scenes<AppInitScenesTransitionSetupData>("AppInit"), Scenes<MenuScenesTransitionSetupData>("MainMenu"),
-            Scenes<StandardLevelScenesTransitionSetupData>("StandardGameplay"), Scenes<MissionLevelScenesTransitionSetupData>("MissionGameplay"),
-            Scenes<MultiplayerLevelScenesTransitionSetupData>("MultiplayerGameplay"), Scenes<TutorialScenesTransitionSetupData>("Tutorial"),
-            Scenes<CreditsScenesTransitionSetupData>("Credits"), Scenes<BeatmapEditorScenesTransitionSetupData>("BeatmapEditor"),
-            Scenes<StartupErrorScenesTransitionSetupData>("StartupError"), Scenes<HealthWarningScenesTransitionSetupData>("HealthWarning"),
-            Scenes<ShaderWarmupScenesTransitionSetupData>("ShaderWarmup")
-        });
+        // Each scene set opens one scene, named after its setup data.
+        var scenesTransitionSetupData = typeof(ScenesTransitionSetupData).Assembly.GetTypes().Where(type => type.IsSubclassOf(typeof(ScenesTransitionSetupData)))
+            .Select(type => ((ScenesTransitionSetupData)Activator.CreateInstance(type)).With("_scenes", new[] { type.Name.Replace("ScenesTransitionSetupData", "") })).ToArray();
+        var mainSystemInit = gameObject.AddComponent<MainSystemInit>().With("_scenesTransitionSetupData", scenesTransitionSetupData);
         var appInit = gameObject.AddComponent<BeatSaberInit>().With("_mainSystemInit", mainSystemInit)
             .With("_standaloneSettingsApplicator", new SettingsApplicatorSO()).With("_questSettingsApplicator", new SettingsApplicatorSO());
         gameObject.AddComponent<AsyncSceneContext>().With("_monoInstallers", sceneInstallers).With("_appInit", appInit).With("_asyncInstallers", asyncInstallers)
             .With("_asyncLoaders", new AsyncLoader[] { mainSettingsLoader, platformLoader, gameObject.AddComponent<MetaRemoteAssetsLoader>().With("_networkConfig", networkConfig) });
     }
-
-    private static T Scenes<T>(params string[] scenes) where T : ScenesTransitionSetupData, new() => new T().With("_scenes", scenes);
 }

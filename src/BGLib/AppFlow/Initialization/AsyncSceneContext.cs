@@ -11,10 +11,8 @@ using Debug = UnityEngine.Debug;
 namespace BGLib.AppFlow.Initialization
 {
     /// <summary>
-    /// The init scene's context. Order: the scene installers, AppInit's pre-initialization, the loaders
-    /// (Sync, then PreInstall), the async installers' loads, the StepB_AfterAssetLoading loaders; then the
-    /// installers registered by the loaders, the async installers and AppInit are installed, the container
-    /// resolves, PostInstall is raised, and AppInit sets up and moves on.
+    /// The init scene's context: installs the scene installers, pre-initializes AppInit, runs the loaders and
+    /// async installers' loads, installs what they registered, resolves, then hands over to AppInit.
     /// </summary>
     public class AsyncSceneContext : SceneContext, IInstallerRegistry
     {
