@@ -57,6 +57,12 @@ namespace BeatSaber.Destinations
         public BeatmapEditorDestinationParameters beatmapEditorDestinationParameters => _destinationParameters as BeatmapEditorDestinationParameters;
     }
 
+    public enum GameMode
+    {
+        Solo,
+        Party
+    }
+
     public struct GameplayEnvironmentOverride
     {
         public bool overrideEnvironment;
@@ -73,7 +79,7 @@ namespace BeatSaber.Destinations
         public GameplayEnvironmentOverride environmentOverride;
         public object gameplayModifiers;
         public object practiceSettings;
-        public string gameMode;
+        public GameMode gameMode;
     }
 
     /// <summary>
