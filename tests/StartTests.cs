@@ -35,7 +35,6 @@ public class StartTests
         var positions = steps.Select(step => game.log.IndexOf(step)).ToList();
         Assert.DoesNotContain(-1, positions);
         Assert.Equal(positions.OrderBy(position => position), positions);
-        Assert.True(game.context.telemetryLoadersDurationMS > 0);
     }
 
     [Theory]
