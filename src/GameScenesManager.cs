@@ -42,13 +42,13 @@ public class GameScenesManager
 
     public DiContainer ReplaceScenes(ScenesTransitionSetupData setupData)
     {
-        Close(kDefaultTransitionDuration, _openSets.Count > 1 ? 1 : 0);
+        Close(kDefaultTransitionDuration, 1);
         return Open(setupData, "Replace with");
     }
 
     public void PopScenes(float transitionDuration = kDefaultTransitionDuration)
     {
-        Close(transitionDuration, _openSets.Count > 1 ? 1 : 0);
+        Close(transitionDuration, 1);
     }
 
     /// <summary>
@@ -56,15 +56,18 @@ public class GameScenesManager
     /// </summary>
     public void ClearAndOpenScenes(ScenesTransitionSetupData setupData, float transitionDuration, Action afterMinDurationCallback, Action<DiContainer> finishCallback, bool unloadAllScenes)
     {
-        Close(transitionDuration, _openSets.Count - 1);
+        Close(transitionDuration, _openSets.Count);
         afterMinDurationCallback?.Invoke();
         var container = Open(setupData, "Clear and open");
         finishCallback?.Invoke(container);
     }
 
+    /// <summary>
+    /// Closes up to count sets from the top; the init scene at the bottom stays open.
+    /// </summary>
     private void Close(float transitionDuration, int count)
     {
-        for (var i = 0; i < count; i++)
+        for (var i = 0; i < count && _openSets.Count > 1; i++)
         {
             var (scenes, container) = _openSets[^1];
             _openSets.RemoveAt(_openSets.Count - 1);
