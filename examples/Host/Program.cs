@@ -87,7 +87,8 @@ public static class GameHost
     /// </summary>
     private static void PlayScenes()
     {
-        var setupData = context?.HasInstalled == true ? context.Container.Resolve<GameScenesManager>().currentScenesContainer.TryResolve<ScenesTransitionSetupData>() : null;
+        var initContext = context;
+        var setupData = initContext?.HasInstalled == true ? initContext.Container.Resolve<GameScenesManager>().currentScenesContainer.TryResolve<ScenesTransitionSetupData>() : null;
         foreach (var sceneSetupData in setupData?.sceneSetupData ?? Array.Empty<object>())
         {
             var (task, done) = sceneSetupData switch
