@@ -538,7 +538,8 @@ public class InitialDestinationResolver : IInitializable, IInitialDestinationRes
         else
         {
             // With no menu underneath, popping would leave nothing to show, so the same level
-            // scenes are replaced and the level starts again.
+            // scenes are replaced and the level starts again, listening for its next finish.
+            standardLevelScenesTransitionSetupData.didFinishEvent += HandleStandardLevelSetupDataFinishEvent;
             _gameScenesManager.ReplaceScenes(standardLevelScenesTransitionSetupData);
         }
     }

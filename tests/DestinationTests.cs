@@ -52,6 +52,9 @@ public sealed class DestinationTests : IDisposable
         _game.Resolve<StandardLevelScenesTransitionSetupData>().Finish(new LevelCompletionResults(endState));
         Assert.Equal(openAfterFinish, _game.openScenes);
         Assert.Contains(finishLog, _game.log.Replace("\r", ""));
+
+        _game.Resolve<StandardLevelScenesTransitionSetupData>().Finish(new LevelCompletionResults(endState));
+        Assert.Equal(shouldLoadMenu ? 1 : 2, _game.log.Split("Closed StandardLevel").Length - 1);
     }
 
     [Theory]
