@@ -26,7 +26,7 @@ public class StartTests
         {
             "Installing scene installers: AppStaticSettingsInstaller, FileStorageInstaller, TelemetryModelInstaller, LocalLeaderboardsInstaller, AppInitInstaller",
             "Pre-initializing BeatSaberInit", "Running Sync loaders: MainSettingsAsyncLoader", "Running PreInstall loaders: PlatformLoader",
-            "Loading before install: PlayerDataAsyncLoader", "Running StepB_AfterAssetLoading loaders: MetaRemoteAssetsLoader",
+            "Loading before install: PlayerDataAsyncLoader", "Running AfterAssetLoading loaders: MetaRemoteAssetsLoader",
             "Installing installers: MainSettingsInstaller, PlatformInstaller, MetaRemoteAssetsInstaller, PlayerDataAsyncLoader, LocalLeaderboardsAsyncLoader, CustomLevelsSettingsAsyncInstaller, BeatmapCharacteristicAsyncInstaller, BeatSaberInit",
             "[MainSystemInit] Installing bindings", "Resolving", "Registered externally loaded scene AppInit",
             $"async_loaders_loaded: {game.context.telemetryLoadersDurationMS} ms", $"async_installers_loaded: {game.context.telemetryInstallersDurationMS} ms",

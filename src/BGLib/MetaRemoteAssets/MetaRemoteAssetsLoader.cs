@@ -25,7 +25,7 @@ namespace BGLib.MetaRemoteAssets
         private IMetaApiUserAgentProvider _metaApiUserAgentProvider;
 
 
-        public override SynchronizationStep synchronizationStep => SynchronizationStep.StepB_AfterAssetLoading;
+        public override SynchronizationStep synchronizationStep => SynchronizationStep.AfterAssetLoading;
 
 
         protected override async Task LoadInternalAsync(IInstallerRegistry registry, DiContainer container, CancellationToken cancellationToken)

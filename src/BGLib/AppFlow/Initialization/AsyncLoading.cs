@@ -9,7 +9,7 @@ namespace BGLib.AppFlow.Initialization
     {
         Sync,
         PreInstall,
-        StepB_AfterAssetLoading
+        AfterAssetLoading
     }
 
     public interface IInstallerRegistry

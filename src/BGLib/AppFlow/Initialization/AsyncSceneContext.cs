@@ -62,7 +62,7 @@ namespace BGLib.AppFlow.Initialization
             }
             telemetryInstallersDurationMS = (int)installersStopwatch.ElapsedMilliseconds;
             loadersStopwatch.Start();
-            await RunLoadersAsync(SynchronizationStep.StepB_AfterAssetLoading);
+            await RunLoadersAsync(SynchronizationStep.AfterAssetLoading);
             telemetryLoadersDurationMS = (int)loadersStopwatch.ElapsedMilliseconds;
 
             Install("installers", _registeredInstallers.Concat(_asyncInstallers).Append(_appInit));
