@@ -36,7 +36,7 @@ public class InitialDestinationResolver : IInitializable, IInitialDestinationRes
     [Inject] readonly TutorialScenesTransitionSetupData _tutorialScenesTransitionSetupData;
     [Inject] readonly CreditsScenesTransitionSetupData _creditsScenesTransitionSetupData;
     [Inject] readonly HealthWarningScenesTransitionSetupData _healthWarningScenesTransitionSetupData;
-    [Inject] readonly ShaderWarmupScenesTransitionSetupData _shaderWarmupSceneSetupData;
+    [Inject] readonly ShaderWarmupScenesTransitionSetupData _shaderWarmupScenesTransitionSetupData;
     [Inject] readonly MenuScenesTransitionSetupData _menuScenesTransitionSetupData;
     [Inject] readonly StartupErrorScenesTransitionSetupData _startupErrorScenesTransitionSetupData;
     [Inject] readonly BeatmapEditorScenesTransitionSetupData _beatmapEditorScenesTransitionSetupData;
@@ -92,12 +92,11 @@ public class InitialDestinationResolver : IInitializable, IInitialDestinationRes
         {
             // The shared setup data object is reset to defaults so a restart always begins from
             // the plain init path, whatever the last run set on it.
-            var appInitScenesTransitionSetupData = _appInitScenesTransitionSetupData;
-            appInitScenesTransitionSetupData.InitAsDefault();
+            _appInitScenesTransitionSetupData.InitAsDefault();
 
             // ClearAndOpenScenes drops every loaded scene container and reopens app init with a
             // 0.35 second transition, so the whole destination flow runs again from the start.
-            _gameScenesManager.ClearAndOpenScenes(appInitScenesTransitionSetupData, 0.35f, null, null, true);
+            _gameScenesManager.ClearAndOpenScenes(_appInitScenesTransitionSetupData, 0.35f, null, null, true);
         }
     }
 
@@ -428,7 +427,7 @@ public class InitialDestinationResolver : IInitializable, IInitialDestinationRes
 
     async Task PresentShaderWarmUpAsync()
     {
-        var transition = _shaderWarmupSceneSetupData;
+        var transition = _shaderWarmupScenesTransitionSetupData;
         var sceneSetupData = new ShaderWarmupSceneSetupData();
         transition.Init(sceneSetupData);
         await _gameScenesManager.ReplaceScenesAsync(transition);

@@ -77,22 +77,22 @@ public class PlatformLoader : AsyncLoader
 		// provider that the platform request headers also use.
 		_analyticsManager = FindOrCreateAnalyticsManager();
 		_analyticsManager.SetGraphApiBaseUrl(_mainSettingsAsyncLoader.networkConfig.graphApiBaseUrl);
-		IMetaApiUserAgentProvider resolve = container.Resolve<IMetaApiUserAgentProvider>();
-		_analyticsManager.SetMetaApiUserAgentProvider(resolve);
+		IMetaApiUserAgentProvider metaApiUserAgentProvider = container.Resolve<IMetaApiUserAgentProvider>();
+		_analyticsManager.SetMetaApiUserAgentProvider(metaApiUserAgentProvider);
 		OculusStudios.Platform.Core.PlatformInitParams parameters = GetPlatformInitParams();
-		parameters.metaApiUserAgentConfigureHeaders = resolve.SetHeader;
+		parameters.metaApiUserAgentConfigureHeaders = metaApiUserAgentProvider.SetHeader;
 		_loggingCategory = "Steam";
 		parameters.logger = new PlatformLogger(_loggingCategory);
 		_platform = await OculusStudios.Platform.Steam.SteamPlatformFactory.CreateAsync(parameters);
 		UnityEngine.Debug.Log("[" + _loggingCategory + "] Platform was initialized successfully.");
-		Analytics.Model.TelemetryModel component = container.Resolve<Analytics.Model.TelemetryModel>();
+		Analytics.Model.TelemetryModel telemetryModel = container.Resolve<Analytics.Model.TelemetryModel>();
 		// Fire-and-forget: obtaining the access token does not hold up loading, and telemetry gets
 		// its dispatcher only once the token arrives.
-		UnityAsyncHelper.InvokeSafe(InitializeAnalyticsEventsDispatcherAsync, component, _platform, _analyticsManager);
+		UnityAsyncHelper.InvokeSafe(InitializeAnalyticsEventsDispatcherAsync, telemetryModel, _platform, _analyticsManager);
 		stopwatch.Stop();
 		// The timing covers analytics setup and platform creation, but not the dispatcher task
 		// started just above.
-		component.SendAppLoadingEvent("platform_loaded", (int)stopwatch.ElapsedMilliseconds);
+		telemetryModel.SendAppLoadingEvent("platform_loaded", (int)stopwatch.ElapsedMilliseconds);
 	}
 
 	private OculusStudios.Platform.Core.PlatformInitParams GetPlatformInitParams()
@@ -102,7 +102,7 @@ public class PlatformLoader : AsyncLoader
 			appId = _appIdentification.appId,
 			graphApiUrl = _mainSettingsAsyncLoader.networkConfig.graphApiBaseUrl,
 			graphAppId = _mainSettingsAsyncLoader.networkConfig.graphAppId,
-			achievementIdDefinitions = _achievementIdsModel.achievementsIds.Select((AchievementSO x) => x.achievementId).ToHashSet()
+			achievementIdDefinitions = _achievementIdsModel.achievementsIds.Select(x => x.achievementId).ToHashSet()
 		};
 	}
 
@@ -111,8 +111,7 @@ public class PlatformLoader : AsyncLoader
 		_loggingCategory = "Mocked Platform";
 		OculusStudios.Platform.Core.PlatformInitParams parameters = GetPlatformInitParams();
 		parameters.logger = new PlatformLogger(_loggingCategory);
-		OculusStudios.Platform.Core.IPlatform platform = await OculusStudios.Platform.Core.MockedPlatformFactory.CreateAsync(parameters);
-		_platform = platform;
+		_platform = await OculusStudios.Platform.Core.MockedPlatformFactory.CreateAsync(parameters);
 		UnityEngine.Debug.Log("[" + _loggingCategory + "] Platform was initialized successfully.");
 	}
 
@@ -133,8 +132,8 @@ public class PlatformLoader : AsyncLoader
 	private static async Task InitializeAnalyticsEventsDispatcherAsync(Analytics.Model.TelemetryModel telemetry, OculusStudios.Platform.Core.IPlatform platform, AnalyticsManager analyticsManager)
 	{
 		// The argument passed is false.
-		string xPlatformAccessTokenAsync = await platform.user.GetXPlatformAccessTokenAsync(false);
-		AnalyticsEventsDispatcher eventDispatcher = new AnalyticsEventsDispatcher(analyticsManager, xPlatformAccessTokenAsync);
+		string xPlatformAccessToken = await platform.user.GetXPlatformAccessTokenAsync(false);
+		AnalyticsEventsDispatcher eventDispatcher = new AnalyticsEventsDispatcher(analyticsManager, xPlatformAccessToken);
 		telemetry.SetEventDispatcher(eventDispatcher);
 	}
 }
