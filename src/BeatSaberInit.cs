@@ -47,8 +47,8 @@ public class BeatSaberInit : AppInit
 
     protected override Task RepeatableSetupAsync()
     {
-        _telemetryModel.SendAppLoadingEvent("async_loaders_loaded", base.asyncSceneContext.telemetryLoadersDurationMS);
-        _telemetryModel.SendAppLoadingEvent("async_installers_loaded", base.asyncSceneContext.telemetryInstallersDurationMS);
+        _telemetryModel.SendAppLoadingEvent("async_loaders_loaded", asyncSceneContext.telemetryLoadersDurationMS);
+        _telemetryModel.SendAppLoadingEvent("async_installers_loaded", asyncSceneContext.telemetryInstallersDurationMS);
 
         _mainSystemInit.Init(settingsApplicator);
 
@@ -117,8 +117,7 @@ public class BeatSaberInit : AppInit
         // gameplay with no runtime.
         isGameplayRelatedModeActive |= isFPFCModeActive;
         if (isGameplayRelatedModeActive) {
-            var destinationTarget = DestinationTarget.GamePlayEntry;
-            destinationTarget = isRunCommandExecutionModeActive ? DestinationTarget.RunCommand : destinationTarget;
+            var destinationTarget = isRunCommandExecutionModeActive ? DestinationTarget.RunCommand : DestinationTarget.GamePlayEntry;
             
             // Only the run command mode passes its option values on to the destination.
             var destinationArguments = isRunCommandExecutionModeActive ? InitArguments.kRunCommandOption.ToDestinationArguments(commandLineArguments) : null;

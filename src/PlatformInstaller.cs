@@ -40,39 +40,38 @@ public class PlatformInstaller : Installer<PlatformInstaller.Arguments, Platform
 
 	public override void InstallBindings()
 	{
-		base.Container.BindInterfacesAndSelfTo<PlatformUpdater>().AsSingle();
+		Container.BindInterfacesAndSelfTo<PlatformUpdater>().AsSingle();
 		// The caller's platform instance is bound as both IPlatform and IDisposable, so the
 		// container disposes it along with everything else it owns.
-		base.Container.Bind(typeof(OculusStudios.Platform.Core.IPlatform), typeof(System.IDisposable)).FromInstance(_arguments.platform).AsSingle();
+		Container.Bind(typeof(OculusStudios.Platform.Core.IPlatform), typeof(System.IDisposable)).FromInstance(_arguments.platform).AsSingle();
 		// The installer asset is not created by this container, so its dependencies must be
 		// injected before its own InstallBindings runs against them.
-		base.Container.Inject(_arguments.graphQLClientProviderInstaller);
+		Container.Inject(_arguments.graphQLClientProviderInstaller);
 		_arguments.graphQLClientProviderInstaller.InstallBindings();
 		if (!_arguments.useMock)
 		{
-			base.Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.FeatureFlags>().AsSingle();
-			base.Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.FeatureFlagService>().AsSingle();
+			Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.FeatureFlags>().AsSingle();
+			Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.FeatureFlagService>().AsSingle();
 		}
 		else
 		{
-			base.Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.MockFeatureFlagService>().AsSingle();
+			Container.BindInterfacesAndSelfTo<BeatSaber.FeatureFlags.MockFeatureFlagService>().AsSingle();
 		}
 		// Unity's bool conversion is false for a destroyed AnalyticsManager as well as a null one,
 		// so either case falls back to the no-op dispatcher.
-		if ((bool)_arguments.analyticsManager)
+		if (_arguments.analyticsManager)
 		{
 			// A resolve getter is used because the dispatcher also needs the analytics manager and
 			// app id, which are not in the container; the feature flag service comes from
 			// whichever branch above bound it.
-			base.Container.BindInterfacesTo<BeatSaber.Analytics.Gameplay.GameplayEventsDispatcher>().FromResolveGetter(delegate(BeatSaber.FeatureFlags.IFeatureFlagService featureFlagService)
+			Container.BindInterfacesTo<BeatSaber.Analytics.Gameplay.GameplayEventsDispatcher>().FromResolveGetter(delegate(BeatSaber.FeatureFlags.IFeatureFlagService featureFlagService)
 			{
-				ulong graphAppId = _arguments.graphAppId;
-				return new BeatSaber.Analytics.Gameplay.GameplayEventsDispatcher(featureFlagService, _arguments.analyticsManager, graphAppId);
+				return new BeatSaber.Analytics.Gameplay.GameplayEventsDispatcher(featureFlagService, _arguments.analyticsManager, _arguments.graphAppId);
 			}).AsSingle();
 		}
 		else
 		{
-			base.Container.BindInterfacesAndSelfTo<BeatSaber.Analytics.Gameplay.NoopGameplayEventsDispatcher>().AsSingle();
+			Container.BindInterfacesAndSelfTo<BeatSaber.Analytics.Gameplay.NoopGameplayEventsDispatcher>().AsSingle();
 		}
 		BindAnalyticsModel();
 		BindAdditionalContentModel();
@@ -81,20 +80,19 @@ public class PlatformInstaller : Installer<PlatformInstaller.Arguments, Platform
 
 	private void BindAnalyticsModel()
 	{
-		// The mock flag is read but has no effect here: both modes get NoAnalyticsModel.
-		_ = _arguments.useMock;
-		base.Container.Bind<IAnalyticsModel>().To<NoAnalyticsModel>().AsSingle();
+		// The mock flag has no effect here: both modes get NoAnalyticsModel.
+		Container.Bind<IAnalyticsModel>().To<NoAnalyticsModel>().AsSingle();
 	}
 
 	private void BindBeatmapDataAssetFileModel()
 	{
 		if (_arguments.useMock)
 		{
-			base.Container.BindInterfacesAndSelfTo<MockBeatmapDataAssetFileModel>().AsSingle();
+			Container.BindInterfacesAndSelfTo<MockBeatmapDataAssetFileModel>().AsSingle();
 		}
 		else
 		{
-			base.Container.BindInterfacesAndSelfTo<SteamBeatmapDataAssetFileModel>().AsSingle();
+			Container.BindInterfacesAndSelfTo<SteamBeatmapDataAssetFileModel>().AsSingle();
 		}
 	}
 
@@ -106,7 +104,7 @@ public class PlatformInstaller : Installer<PlatformInstaller.Arguments, Platform
 		}
 		else
 		{
-			base.Container.BindInterfacesAndSelfTo<SteamPlatformAdditionalContentModel>().AsSingle();
+			Container.BindInterfacesAndSelfTo<SteamPlatformAdditionalContentModel>().AsSingle();
 		}
 	}
 
@@ -114,7 +112,7 @@ public class PlatformInstaller : Installer<PlatformInstaller.Arguments, Platform
 	{
 		// The initial data asset is bound only in mock mode, so only the mock content model can
 		// depend on it.
-		base.Container.Bind<MockPlatformAdditionalContentModelInitialDataSO>().FromScriptableObject(_arguments.mockPlatformAdditionalContentModelInitialData).AsSingle();
-		base.Container.BindInterfacesAndSelfTo<MockPlatformAdditionalContentModel>().AsSingle();
+		Container.Bind<MockPlatformAdditionalContentModelInitialDataSO>().FromScriptableObject(_arguments.mockPlatformAdditionalContentModelInitialData).AsSingle();
+		Container.BindInterfacesAndSelfTo<MockPlatformAdditionalContentModel>().AsSingle();
 	}
 }

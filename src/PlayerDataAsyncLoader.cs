@@ -19,7 +19,7 @@ public class PlayerDataAsyncLoader : AsyncInstaller
 	{
 		// Consumers inject the raw profile string by the id "SavedPlayerData"; it is not parsed at
 		// this stage.
-		base.Container.Bind<string>().WithId("SavedPlayerData").FromInstance(_playerDataContent)
+		Container.Bind<string>().WithId("SavedPlayerData").FromInstance(_playerDataContent)
 			.AsSingle();
 	}
 }

@@ -7,6 +7,6 @@ public class TelemetryModelInstaller : MonoInstaller
 	{
 		// A single TelemetryModel is shared, so the event dispatcher PlatformLoader sets on it
 		// later is seen by every user.
-		base.Container.Bind<TelemetryModel>().AsSingle();
+		Container.Bind<TelemetryModel>().AsSingle();
 	}
 }
